@@ -26,7 +26,7 @@ namespace SiteMonitorEnterprise
 			portsConfiguration = portsConfig;
 			parent = service;
 			string appfolder = Path.GetDirectoryName(
-				System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName
+				typeof(SitesWork).Assembly.Location
 				);
 			dataPath = Path.Combine(appfolder, "Data");
 			logPath = Path.Combine(appfolder, "Logs");
@@ -227,8 +227,8 @@ namespace SiteMonitorEnterprise
 										"http://" + portsConfiguration.GetHost() + ":" + portsConfiguration.RemotingPort + "/Status"
 										);
 
-								SiteMonitorEnterprise.SiteMonitorCStatus.CStatusClient client =
-									new SiteMonitorEnterprise.SiteMonitorCStatus.CStatusClient(bnd1, ea);
+								SiteMonitor.SiteMonitorCStatus.CStatusClient client =
+									new SiteMonitor.SiteMonitorCStatus.CStatusClient(bnd1, ea);
                             
 								// This list is only used to build the pushed status. It is not
 								// saved back here.
@@ -274,9 +274,9 @@ namespace SiteMonitorEnterprise
 		/// The quotas are raised to int.MaxValue so large page bodies can be sent with SetContent.
 		/// Send and receive allow 10 minutes, open allows 3.
 		/// </summary>
-		private WSHttpBinding _CreateBinding()
+		internal static WSHttpBinding _CreateBinding()
 		{
-			WSHttpBinding bnd1 = new WSHttpBinding();
+			WSHttpBinding bnd1 = new WSHttpBinding(SecurityMode.None);
 
 			bnd1.MaxReceivedMessageSize = int.MaxValue;
 			bnd1.MaxBufferPoolSize = int.MaxValue;
@@ -318,8 +318,8 @@ namespace SiteMonitorEnterprise
 						"http://" + portsConfiguration.GetHost() + ":" + portsConfiguration.RemotingPort + "/Status"
 						);
 
-				SiteMonitorEnterprise.SiteMonitorCStatus.CStatusClient client = null;
-				client = new SiteMonitorEnterprise.SiteMonitorCStatus.CStatusClient(bnd1, ea);
+				SiteMonitor.SiteMonitorCStatus.CStatusClient client = null;
+				client = new SiteMonitor.SiteMonitorCStatus.CStatusClient(bnd1, ea);
                 
 				foreach (DataRow dr in urlDS.Tables[0].Rows)
 				{
@@ -513,7 +513,7 @@ namespace SiteMonitorEnterprise
 					}
 				}
 
-				SiteMonitorEnterprise.SiteMonitorCStatus.CStatusClient client = null;
+				SiteMonitor.SiteMonitorCStatus.CStatusClient client = null;
 				try
 				{
 					this.SetHttpsProtocol(p);
@@ -617,7 +617,7 @@ namespace SiteMonitorEnterprise
 									System.ServiceModel.EndpointAddress ea =
 										new System.ServiceModel.EndpointAddress("http://" + portsConfiguration.GetHost() + ":" + portsConfiguration.RemotingPort + "/Status");
 
-									client = new SiteMonitorEnterprise.SiteMonitorCStatus.CStatusClient(bnd1, ea);
+									client = new SiteMonitor.SiteMonitorCStatus.CStatusClient(bnd1, ea);
 
 									// A client left in any other state is dropped. This row's
 									// status and content are then not pushed, but the check itself
@@ -1126,7 +1126,7 @@ namespace SiteMonitorEnterprise
 		private void NotificationsSound(string soundFile, ActivityLog al, int repeat)
 		{
 			string appfolder = Path.GetDirectoryName(
-				System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName
+				typeof(SitesWork).Assembly.Location
 				);
 
 			try
