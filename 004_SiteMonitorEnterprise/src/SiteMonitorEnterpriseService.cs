@@ -5,6 +5,7 @@ using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading;
 using SiteMonitorE.Common;
+using SiteMonitorE.Web;
 
 namespace SiteMonitorEnterprise
 {
@@ -19,6 +20,7 @@ namespace SiteMonitorEnterprise
         private PortConf portConf;
         private SitesWork sitesWork;
         private Timer timer;
+        private Cassini.Server web;
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         private readonly List<ICBase> services = new List<ICBase>();
 
@@ -54,6 +56,9 @@ namespace SiteMonitorEnterprise
 
             int interval = Math.Max(1, Preferences.LoadWithRetry(Path.Combine(rootDir, "Data", "smeconfig.xml")).checkInterval);
             timer = new Timer(o => sitesWork.Tick(null), null, TimeSpan.Zero, TimeSpan.FromSeconds(interval));
+
+            web = new Cassini.Server(portConf.WebPort, "/SiteMonitor", Path.Combine(rootDir, "www"));
+            web.Start();
         }
 
         protected override void OnStop()
@@ -68,6 +73,7 @@ namespace SiteMonitorEnterprise
             hosts.Clear();
             foreach (ICBase svc in services) svc.Stop();
             services.Clear();
+            if (web != null) web.Stop();
         }
 
         internal void StartService() { OnStart(new string[0]); }

@@ -134,7 +134,7 @@ public class ServiceTests
         Assert.DoesNotContain(all, x => x.URL == "dummy");
         Assert.Equal("all good", c.GetLastContent(s.Web.Url + "ok"));
         Assert.Contains("Home", c.GetReportsAvailable());
-        Assert.NotEmpty(c.GetReportLines("Shop", 0, 0));
+        Assert.NotEmpty(c.GetReportLines("Home", 0, 0));
         c.Close();
         Assert.True(File.Exists(Path.Combine(s.Data, "currentstatus.xml")));
         Assert.Contains("] FAILED", File.ReadAllText(Path.Combine(s.Logs, "notifymsg.log")));
