@@ -72,7 +72,7 @@ namespace SiteMonitorE.Web
         internal class Request : SimpleWorkerRequest
         {
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
-            readonly string verb, rawUrl, protocol, remoteAddress;
+            readonly string verb, rawUrl, protocol, remoteAddress, page;
             readonly byte[] body;
             readonly int port;
             readonly string[] known = new string[RequestHeaderMaximum];
@@ -85,6 +85,7 @@ namespace SiteMonitorE.Web
             public Request(string page, string query, string verb, string rawUrl, string protocol, string headers, byte[] body, string remoteAddress, int port)
                 : base(page, query, TextWriter.Null)
             {
+                this.page = page;
                 this.verb = verb;
                 this.rawUrl = rawUrl;
                 this.protocol = protocol;
@@ -102,6 +103,12 @@ namespace SiteMonitorE.Web
                 }
             }
 
+            // The page's whole path is the file path; SimpleWorkerRequest would take what follows
+            // a page's first '/' as path info.
+            public override string GetUriPath() { return GetFilePath(); }
+            public override string GetFilePath() { return HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/') + "/" + page; }
+            public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, page); }
+            public override string GetPathInfo() { return string.Empty; }
             public override string GetHttpVerbName() { return verb; }
             public override string GetHttpVersion() { return protocol; }
             public override string GetRawUrl() { return rawUrl; }

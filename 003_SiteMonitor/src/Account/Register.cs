@@ -36,7 +36,7 @@ namespace SiteMonitor.Account
                 user.IsApproved = false;
                 Membership.UpdateUser(user);
                 System.Diagnostics.Trace.WriteLine(Request.UserHostAddress + ",-,Action: Register User" + RegisterUser.UserName, _AuditCAT);
-                Response.Redirect("~/UserCreated.aspx");
+                Response.Redirect("~/Account/UserCreated.aspx");
             }
             else
             {

@@ -5,8 +5,6 @@ using System.Web.UI.WebControls;
 using SiteMonitorE;
 using SiteMonitorE.Common;
 using SiteMonitor;
-using SiteMonitorE.Common.Collections;
-using SiteMonitorE.Checks;
 
 namespace SiteMonitor.Manage
 {

@@ -33,7 +33,7 @@ namespace SiteMonitor.Manage
                         }
                         else
                         {
-                            Response.Redirect(@"~/MaintenanceList.aspx");
+                            Response.Redirect(@"~/Manage/MaintenanceList.aspx");
                         }
                     }
                     else

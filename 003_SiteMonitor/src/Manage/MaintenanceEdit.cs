@@ -5,8 +5,6 @@ using System.Web.UI.WebControls;
 using SiteMonitorE;
 using SiteMonitorE.Common;
 using SiteMonitor;
-using SiteMonitorE.Common.Collections;
-using SiteMonitorE.Checks;
 
 namespace SiteMonitor.Manage
 {
@@ -60,7 +58,7 @@ namespace SiteMonitor.Manage
                         }
                         else
                         {
-                            Response.Redirect(@"~/MaintenanceList.aspx");
+                            Response.Redirect(@"~/Manage/MaintenanceList.aspx");
                         }
                         SiteMonitorCUrlDS.CUrlDSClient proxy = Helper.GetUrlDSClient();
                         string[] groups = proxy.GetAllGroups();

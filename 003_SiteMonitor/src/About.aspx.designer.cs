@@ -1,0 +1,7 @@
+namespace SiteMonitor
+{
+    public partial class About
+    {
+        protected global::System.Web.UI.WebControls.Label lbVersion;
+    }
+}

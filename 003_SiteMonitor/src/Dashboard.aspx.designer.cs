@@ -1,0 +1,7 @@
+namespace SiteMonitor
+{
+    public partial class Dashboard
+    {
+        protected global::System.Web.UI.WebControls.Literal selectHostsLiteral;
+    }
+}
