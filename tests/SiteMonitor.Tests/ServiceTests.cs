@@ -79,7 +79,7 @@ public sealed class RunningService : IDisposable
 
     public CStatusClient Status()
     {
-        return new CStatusClient(SitesWork._CreateBinding(), new EndpointAddress("http://localhost:18191/Status"));
+        return new CStatusClient(SitesWork._CreateBinding(), new EndpointAddress("http://localhost:8091/Status"));
     }
 
     public string Activity()
@@ -115,7 +115,7 @@ public class ServiceTests
         c.Close();
         foreach (string name in new[] { "Config", "URLDS" })
         {
-            var f = new ChannelFactory<ICConfig>(SitesWork._CreateBinding(), "http://localhost:18191/" + name);
+            var f = new ChannelFactory<ICConfig>(SitesWork._CreateBinding(), "http://localhost:8091/" + name);
             if (name == "Config") Assert.True(f.CreateChannel().Test());
             f.Close();
         }
