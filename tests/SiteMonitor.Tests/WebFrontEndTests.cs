@@ -169,6 +169,14 @@ public class WebFrontEndTests
         Assert.DoesNotContain(user, refused.Get("Default.aspx"));
 
         Assert.DoesNotContain("<td>" + user + "</td>", admin.Get("Account/ManageUsers.aspx?app=" + user + "&act=2"));
+
+        SiteMonitorEnterprise.CConfig cfg = new SiteMonitorEnterprise.CConfig();
+        cfg.Start(s.Root);
+        GeneralConfig g = cfg.GetGeneralConfig();
+        g.AllowUserRegistration = false;
+        cfg.SetGeneralConfig(g);
+        try { Assert.Contains("Registration of Users disabled", new Browser().Get("Account/Register.aspx")); }
+        finally { g.AllowUserRegistration = true; cfg.SetGeneralConfig(g); }
     }
 
     [Fact]
