@@ -114,16 +114,18 @@ namespace SiteMonitorE.Web
                             read += n;
                         }
                         string remote = ((IPEndPoint)s.RemoteEndPoint).Address.ToString();
+                        string protocol = parts.Length > 2 ? parts[2] : "HTTP/1.0";
+                        Func<byte[]> process = () => host.Process(parts[0], parts[1], protocol, headers.ToString(), body, remote, port);
                         byte[] response;
                         try
                         {
-                            response = host.Process(parts[0], parts[1], parts.Length > 2 ? parts[2] : "HTTP/1.0", headers.ToString(), body, remote, port);
+                            response = process();
                         }
                         catch (AppDomainUnloadedException)
                         {
                             // The application restarted (a changed Web.config or bin): a new domain serves it.
                             host = createHost();
-                            response = host.Process(parts[0], parts[1], parts.Length > 2 ? parts[2] : "HTTP/1.0", headers.ToString(), body, remote, port);
+                            response = process();
                         }
                         ns.Write(response, 0, response.Length);
                     }
