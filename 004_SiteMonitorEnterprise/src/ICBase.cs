@@ -22,9 +22,9 @@ namespace SiteMonitorEnterprise
         [OperationContract] SMSConfig GetSMSConfig();
         [OperationContract] void SetProxyConfig(ProxyConfig proxyConfig);
         [OperationContract] ProxyConfig GetProxyConfig();
-        [OperationContract] void SetEmailConfig(EmailConfig emailConfig);
+        [OperationContract] void SetEmailConfig(EmailConfig proxyConfig);
         [OperationContract] EmailConfig GetEmailConfig();
-        [OperationContract] void SetGeneralConfig(GeneralConfig genConfig);
+        [OperationContract] void SetGeneralConfig(GeneralConfig proxyConfig);
         [OperationContract] GeneralConfig GetGeneralConfig();
         [OperationContract] void SetAllConfig(GeneralConfig gc, ProxyConfig pc, EmailConfig ec, SMSConfig sc);
         [OperationContract] bool Test();

@@ -1,3 +1,4 @@
+extern alias web;
 using System;
 using System.IO;
 using System.Linq;
@@ -118,6 +119,30 @@ public class ServiceTests
             var f = new ChannelFactory<ICConfig>(SitesWork._CreateBinding(), "http://localhost:8091/" + name);
             if (name == "Config") Assert.True(f.CreateChannel().Test());
             f.Close();
+        }
+    }
+
+    [Fact]
+    public void ConfigIsSetAndReadBackThroughTheWebClient()
+    {
+        var c = new web::SiteMonitor.SiteMonitorCConfig.CConfigClient(SitesWork._CreateBinding(), new EndpointAddress("http://localhost:8091/Config"));
+        GeneralConfig g = c.GetGeneralConfig(), changed = c.GetGeneralConfig();
+        EmailConfig e = c.GetEmailConfig(), changedEmail = c.GetEmailConfig();
+        changed.SoundRecoverRepeat = g.SoundRecoverRepeat + 5;
+        changedEmail.EmailAddrTo = e.EmailAddrTo + ";team@example.com";
+        try
+        {
+            c.SetGeneralConfig(changed);
+            c.SetEmailConfig(changedEmail);
+            Assert.Equal(g.SoundRecoverRepeat + 5, c.GetGeneralConfig().SoundRecoverRepeat);
+            Assert.Equal(g.CheckInterval, c.GetGeneralConfig().CheckInterval);
+            Assert.Equal("ops@example.com;team@example.com", c.GetEmailConfig().EmailAddrTo);
+        }
+        finally
+        {
+            c.SetGeneralConfig(g);
+            c.SetEmailConfig(e);
+            c.Close();
         }
     }
 
