@@ -157,7 +157,9 @@ public class WebFrontEndTests
         Browser other = new Browser();
         page = other.Get("Account/Login.aspx");
         page = other.Post("Account/Login.aspx", page, "LoginButton", "UserName", user, "Password", "secret2");
-        Assert.Contains(user, other.Get("Default.aspx"));
+        Assert.EndsWith("/SiteMonitor/Default.aspx", other.Location);
+        Assert.Contains("<h2>SiteMonitor Enterprise</h2>", page);
+        Assert.Contains(user, page);
 
         Browser admin = new Browser();
         Assert.Contains("[ UnManage Hosts ]", admin.Get("Account/ManageUsers.aspx?app=" + user + "&act=3&de=1"));
