@@ -13,8 +13,8 @@
             <asp:CheckBox ID="appliesWednesday" runat="server" Text="Wed" /> <asp:CheckBox ID="appliesThursday" runat="server" Text="Thu" />
             <asp:CheckBox ID="appliesFriday" runat="server" Text="Fri" /> <asp:CheckBox ID="appliesSaturday" runat="server" Text="Sat" />
             <asp:CheckBox ID="appliesSunday" runat="server" Text="Sun" /></td></tr>
-        <tr><td>Only between</td><td><asp:CheckBox ID="cBoxApplySpecificTimeOnly" runat="server" Text="these times:" onclick="var d=!this.checked;document.getElementById('<%= dtTimeStart.ClientID %>').disabled=d;document.getElementById('<%= dtTimeEnd.ClientID %>').disabled=d;" />
-            <asp:TextBox ID="dtTimeStart" runat="server" /> <asp:TextBox ID="dtTimeEnd" runat="server" /></td></tr>
+        <tr><td>Only between</td><td><asp:CheckBox ID="cBoxApplySpecificTimeOnly" runat="server" ClientIDMode="Static" Text="these times:" onclick="var d=!document.getElementById('cBoxApplySpecificTimeOnly').checked;document.getElementById('dtTimeStart').disabled=d;document.getElementById('dtTimeEnd').disabled=d;" />
+            <asp:TextBox ID="dtTimeStart" runat="server" ClientIDMode="Static" /> <asp:TextBox ID="dtTimeEnd" runat="server" ClientIDMode="Static" /></td></tr>
         <tr><td></td><td><asp:CheckBox ID="cBoxCheckNoNotify" runat="server" Text="Check, but send no notifications" /></td></tr>
     </table>
     <asp:Button ID="Submit" runat="server" Text="Save" OnClick="Submit_Click" />
