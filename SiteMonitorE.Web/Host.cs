@@ -23,7 +23,7 @@ namespace SiteMonitorE.Web
             /// <summary>
             /// Runs one request and returns the whole HTTP response.
             /// </summary>
-            public byte[] Process(string verb, string rawUrl, string protocol, string headers, byte[] body, string remoteAddress, int port)
+            public byte[] Process(string verb, string rawUrl, string protocol, string headers, byte[] body, string remoteAddress, string localAddress, int port)
             {
                 string appPath = HttpRuntime.AppDomainAppVirtualPath;
                 string path = rawUrl, query = string.Empty;
@@ -48,7 +48,7 @@ namespace SiteMonitorE.Web
                         rel += "Default.aspx";
                 }
 
-                Request wr = new Request(rel, query, verb, rawUrl, protocol, headers, body, remoteAddress, port);
+                Request wr = new Request(rel, query, verb, rawUrl, protocol, headers, body, remoteAddress, localAddress, port);
                 HttpRuntime.ProcessRequest(wr);
                 wr.Done.WaitOne();
                 return wr.Response();
@@ -72,7 +72,7 @@ namespace SiteMonitorE.Web
         internal class Request : SimpleWorkerRequest
         {
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
-            readonly string verb, rawUrl, protocol, remoteAddress, page;
+            readonly string verb, rawUrl, protocol, remoteAddress, localAddress, page;
             readonly byte[] body;
             readonly int port;
             readonly string[] known = new string[RequestHeaderMaximum];
@@ -82,7 +82,7 @@ namespace SiteMonitorE.Web
             readonly StringBuilder responseHeaders = new StringBuilder();
             readonly MemoryStream responseBody = new MemoryStream();
 
-            public Request(string page, string query, string verb, string rawUrl, string protocol, string headers, byte[] body, string remoteAddress, int port)
+            public Request(string page, string query, string verb, string rawUrl, string protocol, string headers, byte[] body, string remoteAddress, string localAddress, int port)
                 : base(page, query, TextWriter.Null)
             {
                 this.page = page;
@@ -91,6 +91,7 @@ namespace SiteMonitorE.Web
                 this.protocol = protocol;
                 this.body = body;
                 this.remoteAddress = remoteAddress;
+                this.localAddress = localAddress;
                 this.port = port;
                 foreach (string line in headers.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -113,7 +114,7 @@ namespace SiteMonitorE.Web
             public override string GetHttpVersion() { return protocol; }
             public override string GetRawUrl() { return rawUrl; }
             public override string GetRemoteAddress() { return remoteAddress; }
-            public override string GetLocalAddress() { return "127.0.0.1"; }
+            public override string GetLocalAddress() { return localAddress; }
             public override int GetLocalPort() { return port; }
             public override string GetServerName() { return "localhost"; }
             public override string GetKnownRequestHeader(int index) { return known[index]; }

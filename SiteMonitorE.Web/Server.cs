@@ -14,9 +14,9 @@ namespace SiteMonitorE.Web
     public static partial class Cassini
     {
         /// <summary>
-        /// Serves the ASP.NET application in physicalPath on localhost:port under virtualPath. The
-        /// application runs in its own domain made by ApplicationHost; each connection carries one
-        /// request.
+        /// Serves the ASP.NET application in physicalPath on all the machine's addresses at port
+        /// under virtualPath. The application runs in its own domain made by ApplicationHost; each
+        /// connection carries one request.
         /// </summary>
         public class Server
         {
@@ -45,7 +45,7 @@ namespace SiteMonitorE.Web
                     File.Copy(self, copy, true);
                 }
                 host = createHost();
-                listener = new TcpListener(IPAddress.Loopback, port);
+                listener = new TcpListener(IPAddress.Any, port);
                 listener.Start();
                 new Thread(accept) { IsBackground = true }.Start();
             }
@@ -114,8 +114,9 @@ namespace SiteMonitorE.Web
                             read += n;
                         }
                         string remote = ((IPEndPoint)s.RemoteEndPoint).Address.ToString();
+                        string local = ((IPEndPoint)s.LocalEndPoint).Address.ToString();
                         string protocol = parts.Length > 2 ? parts[2] : "HTTP/1.0";
-                        Func<byte[]> process = () => host.Process(parts[0], parts[1], protocol, headers.ToString(), body, remote, port);
+                        Func<byte[]> process = () => host.Process(parts[0], parts[1], protocol, headers.ToString(), body, remote, local, port);
                         byte[] response;
                         try
                         {
