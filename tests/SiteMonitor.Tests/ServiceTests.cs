@@ -134,8 +134,9 @@ public class ServiceTests
         {
             c.SetGeneralConfig(changed);
             c.SetEmailConfig(changedEmail);
-            Assert.Equal(g.SoundRecoverRepeat + 5, c.GetGeneralConfig().SoundRecoverRepeat);
-            Assert.Equal(g.CheckInterval, c.GetGeneralConfig().CheckInterval);
+            GeneralConfig back = c.GetGeneralConfig();
+            Assert.Equal(g.SoundRecoverRepeat + 5, back.SoundRecoverRepeat);
+            Assert.Equal(g.CheckInterval, back.CheckInterval);
             Assert.Equal("ops@example.com;team@example.com", c.GetEmailConfig().EmailAddrTo);
         }
         finally
