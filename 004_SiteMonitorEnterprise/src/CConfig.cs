@@ -61,8 +61,7 @@ namespace SiteMonitorEnterprise
         }
 
         /// <summary>
-        /// A failed save is only traced. Set methods return normally and give the caller no sign
-        /// that nothing was written.
+        /// A failed save is traced and thrown, so the caller of a Set method gets a fault.
         /// </summary>
         private void save(Preferences p)
         {
@@ -70,6 +69,7 @@ namespace SiteMonitorEnterprise
                 Preferences.Save(this.PrefFName, p);
             } catch (Exception e) {
                 Trace.WriteLine("error:Failed To Save Preferences" + e.Message);
+                throw;
             }
         }
         #endregion
@@ -161,10 +161,11 @@ namespace SiteMonitorEnterprise
                     return false;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                error = ex.Message;
             }
-            return true;
+            return false;
         }
 
         public void SetProxyConfig(ProxyConfig proxyConfig)

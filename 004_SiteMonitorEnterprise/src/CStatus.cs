@@ -126,11 +126,10 @@ namespace SiteMonitorEnterprise {
                     lastOK.Remove(url);
                 }
             }
-            // contentData keys are lower-cased by SetContent, so this only removes an entry when
-            // the URL is already lower case.
+            // contentData keys are lower-cased by SetContent.
             lock (contentData) {
-                if(contentData.ContainsKey(url)) {
-                    contentData.Remove(url);
+                if(contentData.ContainsKey(url.ToLowerInvariant())) {
+                    contentData.Remove(url.ToLowerInvariant());
                 }
             }
             return ret;
@@ -343,9 +342,11 @@ namespace SiteMonitorEnterprise {
 
         public string GetLastContent(string url) {
             url = url.ToLowerInvariant();
-            // Read without the lock that SetContent takes.
-            if(contentData.ContainsKey(url)) {
-                return contentData[url];
+            // Read under the lock that SetContent takes.
+            lock (contentData) {
+                if(contentData.ContainsKey(url)) {
+                    return contentData[url];
+                }
             }
             return string.Empty;
         }

@@ -74,7 +74,7 @@ namespace SiteMonitorEnterprise {
         #region Private Functions
         /// <summary>
         /// Up to 4 attempts 200 ms apart, for when another process holds the file. If all fail,
-        /// urlDS stays empty and no exception is thrown.
+        /// the last error is thrown when the file exists; a missing file reads as empty.
         /// </summary>
         private void ReadURLList(out urllist urlDS) {
             urlDS = new urllist();
@@ -84,6 +84,7 @@ namespace SiteMonitorEnterprise {
                 try {
                     urlDS.ReadXml(URLFile);
                 } catch {
+                    if(tried == 4 && File.Exists(URLFile)) throw;
                     Thread.Sleep(200);
                     continue;
                 }
@@ -99,12 +100,13 @@ namespace SiteMonitorEnterprise {
 
             int tried = 0;
             // Up to 4 attempts 300 ms apart on IOException only. Other exceptions pass to the
-            // caller, and if all attempts fail nothing is written and no error is raised.
+            // caller, and so does the last IOException when all attempts fail.
             while (tried < 4) {
                 tried++;
                 try {
                     urlDS.WriteXml(URLFile);
                 } catch (IOException) {
+                    if(tried == 4) throw;
                     Thread.Sleep(300);
                     continue;
                 }

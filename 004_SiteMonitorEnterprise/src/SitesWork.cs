@@ -478,13 +478,17 @@ namespace SiteMonitorEnterprise
 			{
 				Trace.WriteLine("ERROR:Failed to Load DS: " + ex.Message);
 				// Probable read failure
+				al.Close();
 				return;
 			}
 
 			// An overlapping tick returns here instead of waiting on the lock. The flag is cleared
 			// in the finally below and before the trial return.
 			if (tickRunning == true)
+			{
+				al.Close();
 				return;
+			}
 
 			lock (urlCheck)
 			{
@@ -734,6 +738,7 @@ namespace SiteMonitorEnterprise
 								wcr = WebCheckResult.FAILED;
 								responsetime = new TimeSpan();
 								rp = new ReturnParameters();
+								strbody = rp.Content;
 
 								al.WriteEntry("Check Error: " + ex.Message, ActivityLogType.FATAL);
 							}

@@ -38,6 +38,12 @@ public class ConfigServiceTests
         Assert.Equal(EmailPorto.SMTPSSLAuth, (EmailPorto)again.GetEmailConfig().Emailporto);
         Assert.Equal("456", again.GetSMSConfig().SmsTo);
         Assert.False(again.GetSMSConfig().Sms);
+
+        string noFolder = TestUtil.TempDir();
+        File.WriteAllText(Path.Combine(noFolder, "Data"), "");
+        CConfig unsaved = new CConfig();
+        unsaved.Start(noFolder);
+        Assert.Throws<IOException>(() => unsaved.SetSMSConfig(new SMSConfig { SmsTo = "789" }));
     }
 
     [Fact]
@@ -48,6 +54,11 @@ public class ConfigServiceTests
         using (TestWeb web = new TestWeb(ctx => TestWeb.Write(ctx, 200, "hello")))
             Assert.True(c.TestConnection(web.Url, out error));
         Assert.False(c.TestConnection("http://127.0.0.1:" + TestUtil.FreePort() + "/", out error));
+
+        c.SetSMSConfig(new SMSConfig());
+        File.WriteAllText(Path.Combine(root, "Data", "smeconfig.xml"), "not settings");
+        Assert.False(c.TestConnection("http://127.0.0.1:" + TestUtil.FreePort() + "/", out error));
+        Assert.NotEmpty(error);
     }
 
     [Fact]

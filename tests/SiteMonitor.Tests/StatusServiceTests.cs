@@ -130,5 +130,14 @@ public class SitesStoreTests
         Assert.True(ds.RemoveURL(a.ID));
         Assert.Equal("Host B", ds.GetAllURLs().Single().Name);
         Assert.Null(ds.GetMonitorID(a.ID));
+
+        MonitorURL c = new MonitorURL { Name = "Site C", URL = "http://c/", Group = "Web" };
+        using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            Assert.False(ds.AddUpdateURL(c));
+        string unreadable = File.ReadAllText(file);
+        unreadable = unreadable.Substring(0, unreadable.Length / 2);
+        File.WriteAllText(file, unreadable);
+        Assert.False(ds.AddUpdateURL(c));
+        Assert.Equal(unreadable, File.ReadAllText(file));
     }
 }
