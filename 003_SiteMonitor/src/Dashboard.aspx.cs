@@ -42,7 +42,7 @@ namespace SiteMonitor
                 {
                     // Report names are shown without ".csv". GetResponseData adds it back when the
                     // name has no dot.
-                    sb.AppendFormat("<option value='{0}'>{0}</option>", r.Replace(".csv", String.Empty));
+                    sb.AppendFormat("<option value='{0}'>{0}</option>", HttpUtility.HtmlEncode(r.Replace(".csv", String.Empty)));
                 }
 
                 selectHostsLiteral.Text = sb.ToString();

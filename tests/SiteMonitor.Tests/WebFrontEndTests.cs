@@ -18,9 +18,13 @@ public sealed class Browser
     public const string Root = "http://localhost:8090/SiteMonitor/";
     readonly CookieContainer cookies = new CookieContainer();
     public string Location;
+    /// <summary>A visitor from another machine: its requests leave from this network namespace.</summary>
+    public string Netns;
+    readonly string jar = Path.GetTempFileName();
 
     string send(string url, string form)
     {
+        if (Netns != null) return curl(url.StartsWith("http") ? url : Root.Replace("localhost", OtherMachine.HostAddress) + url, form);
         HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url.StartsWith("http") ? url : Root + url);
         req.CookieContainer = cookies;
         if (form != null)
@@ -45,7 +49,30 @@ public sealed class Browser
         }
     }
 
+    string curl(string url, string form)
+    {
+        var psi = new System.Diagnostics.ProcessStartInfo("ip", "netns exec " + Netns + " curl -s -L -b " + jar + " -c " + jar
+            + (form != null ? " --data-binary @-" : "") + " -w \"\n%{url_effective}\" " + url)
+            { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+        {
+            p.StandardInput.Write(form ?? "");
+            p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            int last = output.LastIndexOf('\n');
+            Location = new Uri(output.Substring(last + 1)).AbsolutePath;
+            return output.Substring(0, last);
+        }
+    }
+
     public string Get(string url) { return send(url, null); }
+
+    /// <summary>The link that ManageUsers shows for this user and action.</summary>
+    public static string Link(string page, string user, string action)
+    {
+        return "Account/" + Regex.Match(page, "ManageUsers\\.aspx\\?[^'\"]*app=" + user + "&" + Regex.Escape(action)).Value;
+    }
 
     /// <summary>
     /// Posts the page's form: its hidden fields, the given fields (by the end of their names)
@@ -70,6 +97,40 @@ public sealed class Browser
     static void add(StringBuilder form, string n, string v)
     {
         form.Append(form.Length > 0 ? "&" : "").Append(HttpUtility.UrlEncode(n)).Append('=').Append(HttpUtility.UrlEncode(v));
+    }
+}
+
+/// <summary>
+/// Another machine: a network namespace joined to this one by a veth pair.
+/// </summary>
+public sealed class OtherMachine : IDisposable
+{
+    public const string Name = "smtest", HostAddress = "10.213.0.1";
+
+    static void ip(string args, bool check = true)
+    {
+        System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ip", args) { UseShellExecute = false, RedirectStandardError = true });
+        string error = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        if (check && p.ExitCode != 0) throw new InvalidOperationException("ip " + args + ": " + error);
+    }
+
+    public OtherMachine()
+    {
+        Dispose();
+        ip("netns add " + Name);
+        ip("link add smh0 type veth peer name smv0");
+        ip("link set smv0 netns " + Name);
+        ip("addr add " + HostAddress + "/30 dev smh0");
+        ip("link set smh0 up");
+        ip("netns exec " + Name + " ip addr add 10.213.0.2/30 dev smv0");
+        ip("netns exec " + Name + " ip link set smv0 up");
+    }
+
+    public void Dispose()
+    {
+        ip("link del smh0", false);
+        ip("netns del " + Name, false);
     }
 }
 
@@ -146,8 +207,10 @@ public class WebFrontEndTests
     {
         string user = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
         Browser b = new Browser();
-        string page = b.Get("Account/Register.aspx");
-        page = b.Post("Account/Register.aspx", page, "StepNextButtonButton", "UserName", user, "Password", "secret1", "ConfirmPassword", "secret1", "Email", user + "@example.com");
+        string register = "Account/Register.aspx?ReturnUrl=" + HttpUtility.UrlEncode(s.Web.Url);
+        string page = b.Get(register);
+        page = b.Post(register, page, "StepNextButtonButton", "UserName", user, "Password", "secret1", "ConfirmPassword", "secret1", "Email", user + "@example.com");
+        Assert.StartsWith("/SiteMonitor/", b.Location);
         Assert.Contains(user, page);
 
         page = b.Get("Account/ChangePassword.aspx");
@@ -162,15 +225,17 @@ public class WebFrontEndTests
         Assert.Contains(user, page);
 
         Browser admin = new Browser();
-        Assert.Contains("[ UnManage Hosts ]", admin.Get("Account/ManageUsers.aspx?app=" + user + "&act=3&de=1"));
-        admin.Get("Account/ManageUsers.aspx?app=" + user + "&act=1&de=0");
+        Assert.DoesNotContain("app=" + user + "&act=3&de=0", admin.Get("Account/ManageUsers.aspx?app=" + user + "&act=3&de=1"));
+        page = admin.Get(Browser.Link(admin.Get("Account/ManageUsers.aspx"), user, "act=3&de=1"));
+        Assert.Contains("app=" + user + "&act=3&de=0", page);
+        admin.Get(Browser.Link(page, user, "de=0&act=1"));
         Assert.Contains("app=" + user + "&de=1&act=1", admin.Get("Account/ManageUsers.aspx"));
         Browser refused = new Browser();
         page = refused.Get("Account/Login.aspx");
         page = refused.Post("Account/Login.aspx", page, "LoginButton", "UserName", user, "Password", "secret2");
         Assert.DoesNotContain(user, refused.Get("Default.aspx"));
 
-        Assert.DoesNotContain("<td>" + user + "</td>", admin.Get("Account/ManageUsers.aspx?app=" + user + "&act=2"));
+        Assert.DoesNotContain("<td>" + user + "</td>", admin.Get(Browser.Link(admin.Get("Account/ManageUsers.aspx"), user, "act=2")));
 
         SiteMonitorEnterprise.CConfig cfg = new SiteMonitorEnterprise.CConfig();
         cfg.Start(s.Root);
@@ -179,6 +244,46 @@ public class WebFrontEndTests
         cfg.SetGeneralConfig(g);
         try { Assert.Contains("Registration of Users disabled", new Browser().Get("Account/Register.aspx")); }
         finally { g.AllowUserRegistration = true; cfg.SetGeneralConfig(g); }
+    }
+
+    [Fact]
+    public void VisitorsManageWindowsOnlyWhileTheyAreEditors()
+    {
+        string user = "visitor" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        using (new OtherMachine())
+        {
+            Browser v = new Browser { Netns = OtherMachine.Name }, admin = new Browser();
+            v.Get("Manage/MaintenanceList.aspx");
+            Assert.EndsWith("/unauthorized.aspx", v.Location);
+            string page = v.Get("Account/Register.aspx");
+            v.Post("Account/Register.aspx", page, "StepNextButtonButton", "UserName", user, "Password", "secret1", "ConfirmPassword", "secret1", "Email", user + "@example.com");
+            Assert.EndsWith("/Account/UserCreated.aspx", v.Location);
+            admin.Get(Browser.Link(admin.Get("Account/ManageUsers.aspx"), user, "de=1&act=1"));
+            admin.Get(Browser.Link(admin.Get("Account/ManageUsers.aspx"), user, "act=3&de=1"));
+            page = v.Get("Account/Login.aspx");
+            v.Post("Account/Login.aspx", page, "LoginButton", "UserName", user, "Password", "secret1");
+
+            string[] window = { "TxtBoxName", "Visitors", "DDLGroup", "Shop", "dtStart", "1 Jan 2031", "dtStartTime", "00:00:00", "dtEnd", "2 Jan 2031", "dtEndTime", "23:59:59" };
+            string add = v.Get("Manage/MaintenanceAdd.aspx");
+            string list = v.Post("Manage/MaintenanceAdd.aspx", add, "Submit", window);
+            string id = Regex.Match(list, "MaintenanceEdit.aspx\\?id=([0-9a-f-]+)").Groups[1].Value;
+            Assert.NotEmpty(id);
+            string edit = v.Get("Manage/MaintenanceEdit.aspx?id=" + id), delete = v.Get("Manage/MaintenanceDelete.aspx?id=" + id);
+            list = v.Get("Manage/MaintenanceList.aspx");
+
+            admin.Get(Browser.Link(admin.Get("Account/ManageUsers.aspx"), user, "act=3&de=0"));
+            v.Post("Manage/MaintenanceAdd.aspx", add, "Submit", window.Select(f => f == "Visitors" ? "Visitors 2" : f).ToArray());
+            v.Post("Manage/MaintenanceEdit.aspx?id=" + id, edit, "Submit", window.Select(f => f == "Visitors" ? "Visitors edited" : f).ToArray());
+            Assert.DoesNotContain("Visitors", v.Post("Manage/MaintenanceList.aspx", list, "none"));
+            v.Post("Manage/MaintenanceDelete.aspx?id=" + id, delete, "btnOK");
+            string windows = admin.Get("Manage/MaintenanceList.aspx");
+            Assert.Single(Regex.Matches(windows, "<td>Visitors</td>"));
+            Assert.DoesNotContain("Visitors 2", windows);
+
+            page = admin.Get("Manage/MaintenanceDelete.aspx?id=" + id);
+            admin.Post("Manage/MaintenanceDelete.aspx?id=" + id, page, "btnOK");
+            admin.Get(Browser.Link(admin.Get("Account/ManageUsers.aspx"), user, "act=2"));
+        }
     }
 
     [Fact]

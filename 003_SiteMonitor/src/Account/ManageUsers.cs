@@ -24,9 +24,19 @@ namespace SiteMonitor.Account
             if (Helper.AllowLocal(Request.UserHostAddress))
             {
                 // by definition, can only have access to this site from the monitoring host OR localhost
+                // The page's own links carry this browser's token; a link from elsewhere lacks it.
+                HttpCookie tokenCookie = Request.Cookies["smeToken"];
+                string token = tokenCookie != null ? tokenCookie.Value : null;
+                if (string.IsNullOrEmpty(token))
+                {
+                    byte[] random = new byte[16];
+                    using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider()) rng.GetBytes(random);
+                    token = HttpServerUtility.UrlTokenEncode(random);
+                    Response.Cookies.Add(new HttpCookie("smeToken", token) { HttpOnly = true });
+                }
                 try
                 {
-                    string act = Request.QueryString["act"]; 
+                    string act = Request.QueryString["tk"] == token ? Request.QueryString["act"] : null;
                     if (!string.IsNullOrWhiteSpace(act)) {
                         string result = string.Empty;
                         switch (act)
@@ -96,7 +106,7 @@ namespace SiteMonitor.Account
                                 }
                                 break;
                         }
-                        
+                        ltmessage.Text = HttpUtility.HtmlEncode(result);
                     }
                 }
                 catch(Exception ex)
@@ -126,27 +136,27 @@ namespace SiteMonitor.Account
                         // If not editor
                         if (!Roles.IsUserInRole(user.UserName, "editor"))
                         {
-                            outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?app={0}&act=3&de=1"" onclick=""return confirm('Are you sure to let user {1} manage hosts?')"" title=""Ability to edit and modify hosts to monitor and check."">[ Manage Hosts ]</a>", nameUrl, nameJs);
+                            outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?tk={2}&app={0}&act=3&de=1"" onclick=""return confirm('Are you sure to let user {1} manage hosts?')"" title=""Ability to edit and modify hosts to monitor and check."">[ Manage Hosts ]</a>", nameUrl, nameJs, token);
                         }
                         else
                         {
-                            outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?app={0}&act=3&de=0"" onclick=""return confirm('Are you sure to block user {1} from managing hosts?')"" title=""Read only account with view of checks only"">[ UnManage Hosts ]</a>", nameUrl, nameJs);
+                            outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?tk={2}&app={0}&act=3&de=0"" onclick=""return confirm('Are you sure to block user {1} from managing hosts?')"" title=""Read only account with view of checks only"">[ UnManage Hosts ]</a>", nameUrl, nameJs, token);
                         }
                         outS.Append(@"</td><td>");
                         // User operations
                         if (user.IsApproved)
                         {
-                            outS.AppendFormat(@" <a href='ManageUsers.aspx?app={0}&de=0&act=1' title='Unapprove Approve user and wont be allowed login'>[ UnApprove ]</a> ", nameUrl);
+                            outS.AppendFormat(@" <a href='ManageUsers.aspx?tk={2}&app={0}&de=0&act=1' title='Unapprove Approve user and wont be allowed login'>[ UnApprove ]</a> ", nameUrl, null, token);
                         }
                         else
                         {
-                            outS.AppendFormat(@" <a href='ManageUsers.aspx?app={0}&de=1&act=1' title='Approve user to allow login from different machines'>[ Approve ]</a>  ", nameUrl);
+                            outS.AppendFormat(@" <a href='ManageUsers.aspx?tk={2}&app={0}&de=1&act=1' title='Approve user to allow login from different machines'>[ Approve ]</a>  ", nameUrl, null, token);
                         }
                         if (user.IsLockedOut)
                         {
-                            outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?app={0}&act=4"" onclick=""return confirm('Are you sure to unlock user {1}?')"" title=""UnLock"">[ Unlock ]</a>", nameUrl, nameJs);
+                            outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?tk={2}&app={0}&act=4"" onclick=""return confirm('Are you sure to unlock user {1}?')"" title=""UnLock"">[ Unlock ]</a>", nameUrl, nameJs, token);
                         }
-                        outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?app={0}&act=2"" onclick=""return confirm('Are you sure to delete user {1}?')"" title=""Delete User"">[ Delete ]</a>", nameUrl, nameJs);
+                        outS.AppendFormat(@" &nbsp; <a href=""ManageUsers.aspx?tk={2}&app={0}&act=2"" onclick=""return confirm('Are you sure to delete user {1}?')"" title=""Delete User"">[ Delete ]</a>", nameUrl, nameJs, token);
                         outS.Append(@"</td>");
                         outS.AppendLine(@"</tr>");
                     }

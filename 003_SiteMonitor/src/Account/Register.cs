@@ -19,7 +19,10 @@ namespace SiteMonitor.Account
             {
                 throw new ApplicationException("Invalid Operation! - Registration of Users disabled");
             }
-            RegisterUser.ContinueDestinationPageUrl = Request.QueryString["ReturnUrl"];
+            // Only a path of this site is followed after registering; an address elsewhere is dropped.
+            string returnUrl = Request.QueryString["ReturnUrl"] ?? string.Empty;
+            bool local = returnUrl.StartsWith("~/") || (returnUrl.StartsWith("/") && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\"));
+            RegisterUser.ContinueDestinationPageUrl = local ? returnUrl : null;
         }
 
         // Users registering from the local host are approved at once; all others need approval

@@ -75,6 +75,8 @@ namespace SiteMonitor.Manage
 
         protected void Submit_Click(object sender, EventArgs e)
         {
+            bool isValid = User.Identity.IsAuthenticated && User.IsInRole("editor");
+            if (!isValid && !Helper.AllowLocal(Request.UserHostAddress)) { Response.Redirect(@"~/unauthorized.aspx"); return; }
             ltmsg.Text = string.Empty;
 
             MaintenanceConfig maint = new MaintenanceConfig();

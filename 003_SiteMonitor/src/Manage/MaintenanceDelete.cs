@@ -41,6 +41,9 @@ namespace SiteMonitor.Manage
                         Response.Redirect(@"~/unauthorized.aspx");
                     }
                 }
+                catch (System.Threading.ThreadAbortException)
+                {
+                }
                 catch
                 {
                     Response.Redirect(@"~/unauthorized.aspx");
@@ -50,6 +53,8 @@ namespace SiteMonitor.Manage
 
         protected void btnOK_Click(object sender, EventArgs e)
         {
+            bool isValid = User.Identity.IsAuthenticated && User.IsInRole("editor");
+            if (!isValid && !Helper.AllowLocal(Request.UserHostAddress)) { Response.Redirect(@"~/unauthorized.aspx"); return; }
             string id = ViewState["MaintID"] as string;
             if (!string.IsNullOrWhiteSpace(id))
             {

@@ -106,15 +106,20 @@ namespace SiteMonitor.Manage
                         Response.Redirect(@"~/unauthorized.aspx");
                     }
                 }
-                catch
+                catch (System.Threading.ThreadAbortException)
                 {
-                    Response.Redirect(@"~/unauthorized.aspx");
+                }
+                catch (Exception ex)
+                {
+                    ltmsg.Text = @"<p class=""fg-red"">" + HttpUtility.HtmlEncode(ex.Message) + "</p>";
                 }
             }
         }
 
         protected void Submit_Click(object sender, EventArgs e)
         {
+            bool isValid = User.Identity.IsAuthenticated && User.IsInRole("editor");
+            if (!isValid && !Helper.AllowLocal(Request.UserHostAddress)) { Response.Redirect(@"~/unauthorized.aspx"); return; }
             string id = ViewState["MaintID"] as string;
             if (!string.IsNullOrWhiteSpace(id))
             {

@@ -49,6 +49,8 @@ namespace SiteMonitor.Manage
 
         protected void DataPagerListView1_PreRender(object sender, EventArgs e)
         {
+            bool isValid = User.Identity.IsAuthenticated && User.IsInRole("editor");
+            if (!isValid && !Helper.AllowLocal(Request.UserHostAddress)) { Response.Redirect(@"~/unauthorized.aspx"); return; }
             RefreshGrid();
         }
 
