@@ -37,6 +37,15 @@ namespace SiteMonitor
             return master != null && master.GeneralSMConfig.UnAuthWebAccess;
         }
 
+        /// <summary>
+        /// A path of this site, which a return address may name; an address elsewhere is not.
+        /// </summary>
+        public static bool IsLocalUrl(string url)
+        {
+            if (string.IsNullOrEmpty(url)) return false;
+            return url.StartsWith("~/") || (url.StartsWith("/") && !url.StartsWith("//") && !url.StartsWith("/\\"));
+        }
+
         public static CStatusClient GetClient()
         {
             return new CStatusClient();

@@ -218,8 +218,9 @@ public class WebFrontEndTests
         Assert.Contains("Your password has been changed", page);
 
         Browser other = new Browser();
-        page = other.Get("Account/Login.aspx");
-        page = other.Post("Account/Login.aspx", page, "LoginButton", "UserName", user, "Password", "secret2");
+        string login = "Account/Login.aspx?ReturnUrl=" + HttpUtility.UrlEncode(s.Web.Url);
+        page = other.Get(login);
+        page = other.Post(login, page, "LoginButton", "UserName", user, "Password", "secret2");
         Assert.EndsWith("/SiteMonitor/Default.aspx", other.Location);
         Assert.Contains("<h2>SiteMonitor Enterprise</h2>", page);
         Assert.Contains(user, page);

@@ -37,6 +37,9 @@ namespace SiteMonitor.Account
             else
             {
                 System.Diagnostics.Trace.WriteLine(Request.UserHostAddress + "," + this.Page.User.Identity.Name + ",Action: Logged In Site " + LoginUser.UserName, _AuditCAT);
+                // A return address elsewhere is not followed.
+                string returnUrl = Request.QueryString["ReturnUrl"];
+                if (!string.IsNullOrEmpty(returnUrl) && !Helper.IsLocalUrl(returnUrl)) Response.Redirect(FormsAuthentication.DefaultUrl);
             }
         }
     }

@@ -19,10 +19,8 @@ namespace SiteMonitor.Account
             {
                 throw new ApplicationException("Invalid Operation! - Registration of Users disabled");
             }
-            // Only a path of this site is followed after registering; an address elsewhere is dropped.
-            string returnUrl = Request.QueryString["ReturnUrl"] ?? string.Empty;
-            bool local = returnUrl.StartsWith("~/") || (returnUrl.StartsWith("/") && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\"));
-            RegisterUser.ContinueDestinationPageUrl = local ? returnUrl : null;
+            string returnUrl = Request.QueryString["ReturnUrl"];
+            RegisterUser.ContinueDestinationPageUrl = Helper.IsLocalUrl(returnUrl) ? returnUrl : null;
         }
 
         // Users registering from the local host are approved at once; all others need approval
