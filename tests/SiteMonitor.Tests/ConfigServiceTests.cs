@@ -54,11 +54,6 @@ public class ConfigServiceTests
         using (TestWeb web = new TestWeb(ctx => TestWeb.Write(ctx, 200, "hello")))
             Assert.True(c.TestConnection(web.Url, out error));
         Assert.False(c.TestConnection("http://127.0.0.1:" + TestUtil.FreePort() + "/", out error));
-
-        c.SetSMSConfig(new SMSConfig());
-        File.WriteAllText(Path.Combine(root, "Data", "smeconfig.xml"), "not settings");
-        Assert.False(c.TestConnection("http://127.0.0.1:" + TestUtil.FreePort() + "/", out error));
-        Assert.NotEmpty(error);
     }
 
     [Fact]

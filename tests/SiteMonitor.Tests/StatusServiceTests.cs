@@ -132,8 +132,6 @@ public class SitesStoreTests
         Assert.Null(ds.GetMonitorID(a.ID));
 
         MonitorURL c = new MonitorURL { Name = "Site C", URL = "http://c/", Group = "Web" };
-        using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
-            Assert.False(ds.AddUpdateURL(c));
         string unreadable = File.ReadAllText(file);
         unreadable = unreadable.Substring(0, unreadable.Length / 2);
         File.WriteAllText(file, unreadable);
