@@ -39,10 +39,9 @@ public class ConfigServiceTests
         Assert.Equal("456", again.GetSMSConfig().SmsTo);
         Assert.False(again.GetSMSConfig().Sms);
 
-        string noFolder = TestUtil.TempDir();
+        string noFolder;
+        CConfig unsaved = started(out noFolder);
         File.WriteAllText(Path.Combine(noFolder, "Data"), "");
-        CConfig unsaved = new CConfig();
-        unsaved.Start(noFolder);
         Assert.Throws<IOException>(() => unsaved.SetSMSConfig(new SMSConfig { SmsTo = "789" }));
     }
 
