@@ -140,7 +140,7 @@ namespace SiteMonitorEnterprise
 
 				string url = string.Empty;
 				// Loop up to 3 times for filesystem issues
-				for (int tryy = 0; tryy < 3; tryy++)
+				for (int attempt = 0; attempt < 3; attempt++)
 					try
 					{
 						using (System.IO.StreamReader reader = new System.IO.StreamReader(e.FullPath))
@@ -171,7 +171,7 @@ namespace SiteMonitorEnterprise
 				}
 				else
 				{
-					int cstatus = 0;
+					int statusCode = 0;
 					string strbody = string.Empty;
 					TimeSpan responsetime = new TimeSpan();
 					ReturnParameters rp;
@@ -210,7 +210,7 @@ namespace SiteMonitorEnterprise
 						
 							responsetime = rp.TimeTaken;
 							strbody = rp.Content;
-							cstatus = rp.StatusCode;
+							statusCode = rp.StatusCode;
 
 							// The result is written to .rest and renamed to .res only after the
 							// status push. A reader waiting for .res therefore sees a finished
@@ -221,24 +221,24 @@ namespace SiteMonitorEnterprise
 
 							try
 							{
-								WSHttpBinding bnd1 = _CreateBinding();
-								System.ServiceModel.EndpointAddress ea =
+								WSHttpBinding binding = _CreateBinding();
+								System.ServiceModel.EndpointAddress address =
 									new System.ServiceModel.EndpointAddress(
 										"http://" + portsConfiguration.GetHost() + ":" + portsConfiguration.RemotingPort + "/Status"
 										);
 
 								SiteMonitor.SiteMonitorCStatus.CStatusClient client =
-									new SiteMonitor.SiteMonitorCStatus.CStatusClient(bnd1, ea);
+									new SiteMonitor.SiteMonitorCStatus.CStatusClient(binding, address);
                             
 								// This list is only used to build the pushed status. It is not
 								// saved back here.
-								List<CurrentStatus> cstatus1 = CurrentStatus.Load(Path.Combine(dataPath, "currentstatus.xml"));
-								CurrentStatus csRem = getCreateCurrentStatus(cstatus1, durl, dr);
+								List<CurrentStatus> statuses = CurrentStatus.Load(Path.Combine(dataPath, "currentstatus.xml"));
+								CurrentStatus csRem = getCreateCurrentStatus(statuses, durl, dr);
 
 								csRem.wcr = wcr;
 								csRem.Response = responsetime;
 								csRem.LastCheck = System.DateTime.Now;
-								csRem.StatusCode = cstatus;
+								csRem.StatusCode = statusCode;
 
 								client.AddStatus(csRem);
 								client.SetContent(durl, strbody);
@@ -276,17 +276,17 @@ namespace SiteMonitorEnterprise
 		/// </summary>
 		internal static WSHttpBinding _CreateBinding()
 		{
-			WSHttpBinding bnd1 = new WSHttpBinding(SecurityMode.None);
+			WSHttpBinding binding = new WSHttpBinding(SecurityMode.None);
 
-			bnd1.MaxReceivedMessageSize = int.MaxValue;
-			bnd1.MaxBufferPoolSize = int.MaxValue;
-			bnd1.SendTimeout = new TimeSpan(0, 10, 0);
-			bnd1.ReceiveTimeout = new TimeSpan(0, 10, 0);
-			bnd1.OpenTimeout = new TimeSpan(0, 3, 0);
-			bnd1.ReaderQuotas.MaxArrayLength = int.MaxValue;
-			bnd1.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+			binding.MaxReceivedMessageSize = int.MaxValue;
+			binding.MaxBufferPoolSize = int.MaxValue;
+			binding.SendTimeout = new TimeSpan(0, 10, 0);
+			binding.ReceiveTimeout = new TimeSpan(0, 10, 0);
+			binding.OpenTimeout = new TimeSpan(0, 3, 0);
+			binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+			binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
 
-			return bnd1;
+			return binding;
 		}
 
 		/// <summary>
@@ -312,14 +312,14 @@ namespace SiteMonitorEnterprise
             
 			try
 			{
-				WSHttpBinding bnd1 = _CreateBinding();
-				System.ServiceModel.EndpointAddress ea =
+				WSHttpBinding binding = _CreateBinding();
+				System.ServiceModel.EndpointAddress address =
 					new System.ServiceModel.EndpointAddress(
 						"http://" + portsConfiguration.GetHost() + ":" + portsConfiguration.RemotingPort + "/Status"
 						);
 
-				SiteMonitor.SiteMonitorCStatus.CStatusClient client = null;
-				client = new SiteMonitor.SiteMonitorCStatus.CStatusClient(bnd1, ea);
+				SiteMonitor.SiteMonitorCStatus.CStatusClient client =
+					new SiteMonitor.SiteMonitorCStatus.CStatusClient(binding, address);
                 
 				foreach (DataRow dr in urlDS.Tables[0].Rows)
 				{
@@ -386,26 +386,26 @@ namespace SiteMonitorEnterprise
 		}
 
 		/// <summary>
-		/// MonitorMode false asks whether checking is suppressed. True asks whether notifications
-		/// are. The first matching window decides. With no maintenance data or no windows, the
-		/// answer is always false.
+		/// forNotifications false asks whether checking is suppressed. True asks whether
+		/// notifications are. The first matching window decides. With no maintenance data or no
+		/// windows, the answer is always false.
 		/// </summary>
-		private bool UnderMainteance(Maintenance maintenance, System.Data.DataRow dr, ActivityLog activityLog, bool MonitorMode)
+		private bool UnderMaintenance(Maintenance maintenance, System.Data.DataRow dr, ActivityLog activityLog, bool forNotifications)
 		{
 			if (maintenance != null && maintenance.Windows.Count > 0)
 			{
-				bool MaintenceWindow = false;
+				bool underMaintenance = false;
 
 				string g = Utilities._readStringDR(dr, "group");
 				foreach (MaintenanceWindow mw in maintenance.Windows)
 				{
-					if (MonitorMode == false)
+					if (forNotifications == false)
 					{
 						// Normal Check
 						if (mw.DoesApply(g))
 						{
 							activityLog.WriteEntry("Skipping Maintenance [" + mw.Name + "] " + mw.Group, ActivityLogType.ALERT);
-							MaintenceWindow = true;
+							underMaintenance = true;
 							break;
 						}
 					}
@@ -415,13 +415,13 @@ namespace SiteMonitorEnterprise
 						if (mw.DoesApplyNotify(g))
 						{
 							activityLog.WriteEntry("Skipping Maintenance Notif [" + mw.Name + "] " + mw.Group, ActivityLogType.ALERT);
-							MaintenceWindow = true;
+							underMaintenance = true;
 							break;
 						}
 					}
 				}
 
-				return MaintenceWindow;
+				return underMaintenance;
 			}
 			else
 				return false;
@@ -617,11 +617,11 @@ namespace SiteMonitorEnterprise
 							{
 								if (connected == false)
 								{
-									WSHttpBinding bnd1 = _CreateBinding();
-									System.ServiceModel.EndpointAddress ea =
+									WSHttpBinding binding = _CreateBinding();
+									System.ServiceModel.EndpointAddress address =
 										new System.ServiceModel.EndpointAddress("http://" + portsConfiguration.GetHost() + ":" + portsConfiguration.RemotingPort + "/Status");
 
-									client = new SiteMonitor.SiteMonitorCStatus.CStatusClient(bnd1, ea);
+									client = new SiteMonitor.SiteMonitorCStatus.CStatusClient(binding, address);
 
 									// A client left in any other state is dropped. This row's
 									// status and content are then not pushed, but the check itself
@@ -671,7 +671,7 @@ namespace SiteMonitorEnterprise
 
 
 							// Check if under any maintenance
-							if (UnderMainteance(maintenance, dr, al, false))
+							if (UnderMaintenance(maintenance, dr, al, false))
 							{
 								continue;
 							}
@@ -804,7 +804,7 @@ namespace SiteMonitorEnterprise
 							// Maintenance is tested twice. Once for whether to check at all,
 							// above. Here for whether to notify. A row can be checked and logged
 							// while its alerts are suppressed.
-							if (!UnderMainteance(maintenance, dr, al, true))
+							if (!UnderMaintenance(maintenance, dr, al, true))
 							{
 								RunNotifications(wcr, p, dr, al, sendSuccess, reFailure);
 							}
@@ -1190,7 +1190,7 @@ namespace SiteMonitorEnterprise
 					ISMSGateway gatewayObject = SMSGateway.ConstructGateway(preferences);
 					al.WriteEntry("Sending SMS using " + gatewayObject.SMSGatewayName, ActivityLogType.INFO);
 					string text = string.Format("{0} {2}: {1}. SiteMonitor", key, wcr.ToString(), msgSnippet);
-					string[] splitto = null;
+					string[] recipients = null;
 					if (!string.IsNullOrEmpty(preferences.smsTo))
 					{
 						if (dr.Table.Columns.Contains("smsadditional"))
@@ -1200,47 +1200,47 @@ namespace SiteMonitorEnterprise
 
 							if (!string.IsNullOrEmpty(addit))
 							{
-								splitto = (preferences.smsTo + ";" + addit).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+								recipients = (preferences.smsTo + ";" + addit).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 							}
 							else
 							{
 								// smsTo MUST have values here
-								splitto = preferences.smsTo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+								recipients = preferences.smsTo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 							}
 						}
 						else
 							// Notifications
-							splitto = preferences.smsTo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+							recipients = preferences.smsTo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 					}
 					else
 						if (dr.Table.Columns.Contains("smsadditional"))
 							// Sites and Hosts
-							splitto = Utilities._readStringDR(dr, "smsadditional").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+							recipients = Utilities._readStringDR(dr, "smsadditional").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-					if (splitto == null)
+					if (recipients == null)
 						return;
 
-					if (splitto.Length == 0)
+					if (recipients.Length == 0)
 						return;
 
 					// Duplicates are removed only when there is more than one recipient. The
 					// rate-limit time is recorded only if at least one send succeeded, so a fully
 					// failed send is retried on the next failing check.
-					if (splitto.Length > 1)
+					if (recipients.Length > 1)
 					{
 						// Sanitise the array
-						splitto = splitto.Distinct().ToArray();
+						recipients = recipients.Distinct().ToArray();
 
 						bool hadResult = false;
-						foreach (string splittooo in splitto)
+						foreach (string recipient in recipients)
 						{
-							if (SMSGateway.SendSMS(gatewayObject, preferences, text, splittooo))
+							if (SMSGateway.SendSMS(gatewayObject, preferences, text, recipient))
 							{
 								hadResult = true;
 							}
 							else
 							{
-								al.WriteEntry("SMS Failed for [" + splittooo + "]", ActivityLogType.FATAL);
+								al.WriteEntry("SMS Failed for [" + recipient + "]", ActivityLogType.FATAL);
 							}
 						}
 
@@ -1252,7 +1252,7 @@ namespace SiteMonitorEnterprise
 					}
 					else
 					{
-						if (SMSGateway.SendSMS(gatewayObject, preferences, text, splitto[0]))
+						if (SMSGateway.SendSMS(gatewayObject, preferences, text, recipients[0]))
 						{
 							SMSGateway.lastSMS.Add(key, DateTime.Now);
 							al.WriteEntry("SMS Sent.", ActivityLogType.INFO);
