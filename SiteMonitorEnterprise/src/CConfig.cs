@@ -253,7 +253,7 @@ namespace SiteMonitorEnterprise
         private void _GeneralConfig(Preferences p, GeneralConfig genConfig)
         {
             p.beepFailure = genConfig.BeepFailure;
-            p.checkInterval = genConfig.CheckInterval; ;
+            p.checkInterval = genConfig.CheckInterval;
             p.checkUpdates = genConfig.CheckUpdates;
             p.csvLogs = genConfig.CsvLogs;
             p.customHttpHeaders = genConfig.CustomHttpHeaders;

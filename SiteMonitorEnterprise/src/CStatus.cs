@@ -210,7 +210,7 @@ namespace SiteMonitorEnterprise {
                 return new ReportLine[0];
             }
 
-                if(!name.EndsWith(".csv", StringComparison.InvariantCultureIgnoreCase)) {
+            if(!name.EndsWith(".csv", StringComparison.InvariantCultureIgnoreCase)) {
                 name += ".csv";
             }
             string fName = System.IO.Path.Combine(logsDir, name);
@@ -298,16 +298,16 @@ namespace SiteMonitorEnterprise {
             List<string> retVal = new List<string>();
             try {
                 using (FileStream fs = new FileStream(fName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1024, FileOptions.None)) {
-                    bool _seeked = false;
+                    bool seeked = false;
                     // Only the last 150 KB of the activity log is returned, and after a seek its
                     // first partial line is dropped.
                     int max = 150 * 1024; // last 150 kb
                     if(fs.Length > max) {
                         fs.Seek(max * -1, SeekOrigin.End);
-                        _seeked = true;
+                        seeked = true;
                     }
                     StreamReader sr = new StreamReader(fs);
-                    if(_seeked) sr.ReadLine(); // flush first line
+                    if(seeked) sr.ReadLine(); // flush first line
 
                     string l = string.Empty;
                     while(l != null) {

@@ -42,7 +42,7 @@ namespace SiteMonitorEnterprise {
             URLFile = Path.Combine(datDir, "SME_sites.xml");
 
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 bool modified = false;
@@ -122,7 +122,7 @@ namespace SiteMonitorEnterprise {
         /// </summary>
         public bool AddUpdateURL(MonitorURL m_url) {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 DataRow r = null;
@@ -184,7 +184,7 @@ namespace SiteMonitorEnterprise {
 
         public bool RemoveURL(string id) {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 DataRow r = null;
@@ -248,7 +248,7 @@ namespace SiteMonitorEnterprise {
 
         public MonitorURL[] GetAllURLs() {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 List<MonitorURL> ret = new List<MonitorURL>();
@@ -266,7 +266,7 @@ namespace SiteMonitorEnterprise {
 
         public bool EnableDisable(string id, bool enable) {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 foreach (DataRow r in urlDS.Tables[0].Rows) {
@@ -286,7 +286,7 @@ namespace SiteMonitorEnterprise {
 
         public MonitorURL GetMonitorURL(string url) {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 foreach (DataRow r in urlDS.Tables[0].Rows) {
@@ -302,7 +302,7 @@ namespace SiteMonitorEnterprise {
 
         public MonitorURL GetMonitorID(string id) {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 foreach (DataRow r in urlDS.Tables[0].Rows) {
@@ -318,7 +318,7 @@ namespace SiteMonitorEnterprise {
 
         public string[] GetAllGroups() {
             try {
-                urllist urlDS = null;
+                urllist urlDS;
                 ReadURLList(out urlDS);
 
                 // Only the keys are used, as a distinct set of group names in first-seen order.
@@ -336,7 +336,7 @@ namespace SiteMonitorEnterprise {
                 System.Diagnostics.Trace.WriteLine("error:GetAllGroups " + ex.Message);
             }
             // When reading fails a single "Web" group is returned.
-            return new List<string> { "Web" }.ToArray();
+            return new string[] { "Web" };
         }
 
         public bool Test() {
