@@ -10,7 +10,7 @@ namespace SiteMonitor
         protected void Page_Load(object sender, EventArgs e)
         {
             // The "F" format gives two decimals with the current culture's separator, e.g. 4.00.
-            lbVersion.Text = "Version: " + Decimal.ToDouble(4.0m).ToString("F");
+            lbVersion.Text = "Version: " + 4.0.ToString("F");
         }
     }
 }

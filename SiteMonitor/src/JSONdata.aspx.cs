@@ -42,7 +42,7 @@ namespace SiteMonitor
                 // includes a missing Host, Num or Url (null ToString) and a non-numeric Num.
                 try
                 {
-                    string cmd = Request["Option"].ToString();
+                    string cmd = Request["Option"];
 
                     if (cmd == "Init")
                     {
@@ -93,7 +93,7 @@ namespace SiteMonitor
                         Response.Write(jsonError("Invalid Command"));
                     }
                 }
-                catch (Exception ex) { Response.Write(jsonError("Error Exception " + ex.Message.ToString())); }
+                catch (Exception ex) { Response.Write(jsonError("Error Exception " + ex.Message)); }
 
                 // End stops the page so no markup follows the JSON. It sits outside the try, so
                 // the ThreadAbortException it raises is not written as an error.
@@ -290,19 +290,19 @@ namespace SiteMonitor
                     start = 0;
                 }
 
-                  List<ReponseData> reponse_data = new List<ReponseData>();
+                  List<ResponseData> responseData = new List<ResponseData>();
 
                   for (int i = start; i < reports.Length; i++)
                   {
                       ReportLine r = reports[i];
 
-                      reponse_data.Add(new ReponseData(r.DT,r.TimeTaken));
+                      responseData.Add(new ResponseData(r.DT,r.TimeTaken));
                   }
 
                 StringBuilder sb = new StringBuilder();
 
                 JavaScriptSerializer jss = new JavaScriptSerializer();
-                jss.Serialize(reponse_data.ToArray(), sb);
+                jss.Serialize(responseData.ToArray(), sb);
                 return sb.ToString();
             }
 
@@ -352,9 +352,9 @@ namespace SiteMonitor
 
             // Ends as the latest LastCheck from the current year or later among enabled sites. If
             // there is none, the output is 1 Jan 1970.
-            DateTime epoch = new DateTime(1970, 1, 1);
+            DateTime latestCheck = new DateTime(1970, 1, 1);
 
-            int latestYear = DateTime.Now.Year;
+            int currentYear = DateTime.Now.Year;
 
             Statuses s = new Statuses();
             List<Response> wchart = new List<Response>();
@@ -412,10 +412,10 @@ namespace SiteMonitor
                           fs.Add(new FailedSites(c.FriendlyName, c.LastCheck.ToString("G"), lastOK, (c.wcr == WebCheckResult.Failed || c.wcr == WebCheckResult.Timeout)));
                       }
 
-                      if (c.LastCheck > epoch) {
+                      if (c.LastCheck > latestCheck) {
 
-                        if (c.LastCheck.Year >= latestYear) { //lastest year..
-                            epoch = c.LastCheck;
+                        if (c.LastCheck.Year >= currentYear) {
+                            latestCheck = c.LastCheck;
                         }
                       }
 
@@ -427,7 +427,7 @@ namespace SiteMonitor
 
             // Positions matter: 0 is counts, 1 is the 36 slowest responses (highest first), 2 is
             // failing sites, 3 is the latest check time.
-            object[] data = new object[] {s,wchart.OrderByDescending(x => x.Resp).Take(36).ToArray(), fs.ToArray(), epoch.ToString("G")};
+            object[] data = new object[] {s,wchart.OrderByDescending(x => x.Resp).Take(36).ToArray(), fs.ToArray(), latestCheck.ToString("G")};
 
             JavaScriptSerializer jss = new JavaScriptSerializer();
             jss.Serialize(data, sb);
@@ -437,12 +437,12 @@ namespace SiteMonitor
         /// <summary>
         /// Properties are public so JavaScriptSerializer writes them.
         /// </summary>
-        public class ReponseData
+        public class ResponseData
         {
             public string DT { get; set; }
             public double TimeTaken { get; set; }
 
-            public ReponseData(DateTime dt, double tt)
+            public ResponseData(DateTime dt, double tt)
             {
                 // Only the day of the month and the time are kept, e.g. 5 March 14:07 gives "05
                 // 14:07". Points on the same day in different months read alike.

@@ -54,7 +54,7 @@ namespace SiteMonitor.Account
                                     break;
                                 }
                                 MembershipUser user = users[appUser];
-                                user.IsApproved = decision == "1" ? true : false;
+                                user.IsApproved = decision == "1";
                                 Membership.UpdateUser(user);
                                 result = @"User " + appUser + " has been approved!";
                                 System.Diagnostics.Trace.WriteLine(Request.UserHostAddress + "," + this.Page.User.Identity.Name + ",Action: Approve User " + appUser, _AuditCAT);

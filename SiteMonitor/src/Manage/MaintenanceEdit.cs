@@ -75,7 +75,7 @@ namespace SiteMonitor.Manage
                         appliesSaturday.Checked = maint.AppliesToSaturday;
                         appliesSunday.Checked = maint.AppliesToSunday;
                         TxtBoxName.Text = maint.Name;
-                        TxtBoxDesc.Text = maint.Desc ;
+                        TxtBoxDesc.Text = maint.Desc;
                         DDLGroup.SelectedValue = maint.Group;
                         cBoxCheckNoNotify.Checked = maint.CheckButNoNotif;
                         dtEnd.Text = maint.WindowEnd.ToString("d MMM yyyy");
@@ -139,14 +139,11 @@ namespace SiteMonitor.Manage
                 maint.SetBy = User.Identity.Name;
                 maint.Group = DDLGroup.SelectedValue;
                 maint.CheckButNoNotif = cBoxCheckNoNotify.Checked;
-                bool ret;
                 try
                 {
                     maint.LastModify = DateTime.Now;
-                    DateTime start = DateTime.Parse(dtStart.Text + " " + dtStartTime.Text);
-                    maint.WindowStart = start;
-                    DateTime end = DateTime.Parse(dtEnd.Text + " " + dtEndTime.Text);
-                    maint.WindowEnd = end;
+                    maint.WindowStart = DateTime.Parse(dtStart.Text + " " + dtStartTime.Text);
+                    maint.WindowEnd = DateTime.Parse(dtEnd.Text + " " + dtEndTime.Text);
                 }
                 catch
                 {
@@ -162,10 +159,8 @@ namespace SiteMonitor.Manage
                             ltmsg.Text = @"<p class=""fg-red"">Time Start or End cannot be 00:00:00</p>";
                             return;
                         }
-                        DateTime start = DateTime.Parse(dtTimeStart.Text );
-                        maint.TimeStart = start;
-                        DateTime end = DateTime.Parse(dtTimeEnd.Text);
-                        maint.TimeEnd = end;
+                        maint.TimeStart = DateTime.Parse(dtTimeStart.Text);
+                        maint.TimeEnd = DateTime.Parse(dtTimeEnd.Text);
                         if (maint.TimeStart > maint.TimeEnd)
                         {
                             ltmsg.Text = @"<p class=""fg-red"">Time Start cannot be greater than Time End</p>";
@@ -184,7 +179,7 @@ namespace SiteMonitor.Manage
                     return;
                 }
                 SiteMonitorCConfig.CConfigClient proxy = Helper.GetConfigClient();
-                ret = proxy.UpdateMaintenanceConfig(maint);
+                bool ret = proxy.UpdateMaintenanceConfig(maint);
                 proxy.Close();
                 if (ret) Response.Redirect(@"~/Manage/MaintenanceList.aspx");
                 else ltmsg.Text = @"<p class=""fg-red"">Failed to Update Maintenance Window</p>";
