@@ -8,7 +8,7 @@ namespace SMCheckA
 {
     class Program
     {
-        static Cassini.Server s2;
+        static Cassini.Server server;
 
         static int Main(string[] args)
         {
@@ -17,13 +17,13 @@ namespace SMCheckA
                 Console.WriteLine("Checking ASP.NET 4.5");
                 // Constructing an HtmlString forces System.Web to load; if it is missing, the load
                 // failure lands in the outer catch and the check returns -55.
-                System.Web.HtmlString m = new System.Web.HtmlString("asdf");
+                new System.Web.HtmlString("asdf");
 
                 string SiteDir = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
 
                 // Only constructs the server on port 9111 serving the "www" folder beside the
                 // executable; any constructor failure also returns -55.
-                s2 = new Cassini.Server(port: 9111, virtualPath: "/app", physicalPath: Path.Combine(SiteDir, "www"));
+                server = new Cassini.Server(port: 9111, virtualPath: "/app", physicalPath: Path.Combine(SiteDir, "www"));
                 Console.WriteLine("Cassini check ok");
                 try
                 {
@@ -37,7 +37,7 @@ namespace SMCheckA
                         {
                             // An empty or whitespace DllFullPath counts as unregistered, like a
                             // missing value.
-                            if ((string.IsNullOrWhiteSpace(Convert.ToString(rkASPdot40.GetValue("DllFullPath")))))
+                            if (string.IsNullOrWhiteSpace(Convert.ToString(rkASPdot40.GetValue("DllFullPath"))))
                             {
                                 Console.WriteLine("No ASP.NET Dll registered");
                                 return -10;
