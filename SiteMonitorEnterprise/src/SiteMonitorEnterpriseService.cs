@@ -40,6 +40,9 @@ namespace SiteMonitorEnterprise
             portConf = new PortConf();
             string rootDir = Path.GetDirectoryName(typeof(SiteMonitorEnterpriseService).Assembly.Location);
 
+            sitesWork = new SitesWork(EventLog, portConf, this);
+            sitesWork.Start();
+
             foreach (ICBase svc in new ICBase[] { new CConfig(), new CStatus(), new CUrlDS() })
             {
                 svc.Start(rootDir);
@@ -50,8 +53,6 @@ namespace SiteMonitorEnterprise
                 hosts.Add(host);
             }
 
-            sitesWork = new SitesWork(EventLog, portConf, this);
-            sitesWork.Start();
             sitesWork.PreInit();
 
             int interval = Math.Max(1, Preferences.LoadWithRetry(Path.Combine(rootDir, "Data", "smeconfig.xml")).checkInterval);

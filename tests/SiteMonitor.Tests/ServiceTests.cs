@@ -222,3 +222,36 @@ public class ServiceTests
         Assert.True(TestUtil.WaitFor(() => s.Activity().Contains("New Version Available!"), 30), s.Activity());
     }
 }
+
+/// <summary>
+/// Runs alone, after the "service" collection has stopped its service, on the same ports and
+/// folder.
+/// </summary>
+[CollectionDefinition("new install", DisableParallelization = true)]
+public class NewInstallCollection { }
+
+[Collection("new install")]
+public class NewInstallTests
+{
+    [Fact]
+    public void ASiteAddedOnTheFirstStartIsDisabledThroughUrlds()
+    {
+        string root = Path.GetDirectoryName(typeof(SitesWork).Assembly.Location);
+        foreach (string d in new[] { "Data", "Logs" }) if (Directory.Exists(Path.Combine(root, d))) Directory.Delete(Path.Combine(root, d), true);
+        SiteMonitorEnterpriseService service = new SiteMonitorEnterpriseService();
+        service.StartService();
+        try
+        {
+            var c = new web::SiteMonitor.SiteMonitorCUrlDS.CUrlDSClient(SitesWork._CreateBinding(), new EndpointAddress("http://localhost:8091/URLDS"));
+            Assert.True(c.AddUpdateURL(new MonitorURL { Name = "New", URL = "http://127.0.0.1:9/", Group = "Web", Enabled = true }));
+            string id = c.GetAllURLs().Single().ID;
+            Assert.True(c.EnableDisable(id, false));
+            Assert.False(c.GetMonitorID(id).Enabled);
+            c.Close();
+        }
+        finally
+        {
+            service.StopService();
+        }
+    }
+}
